@@ -275,6 +275,7 @@ public class GameScript : MonoBehaviour {
 		state = States.Game;
 		SetupBalls();
 		time = 3 * 60;
+		DispTime();
 		pauseButton.gameObject.GetComponent<FadeCtrl>().SetFade( true );
 		DispMenu( false );
 	}
