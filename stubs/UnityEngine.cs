@@ -137,9 +137,9 @@ namespace UnityEngine {
 			return clone;
 		}
 
+		// Takes an object out of the scene.
 		public static void Destroy( Object obj ) {
-			GameObject go = obj as GameObject ?? ( (Component)obj ).gameObject;
-			GameObject.scene.Remove( go );
+			GameObject.scene.Remove( (GameObject)obj );
 		}
 
 		// The components of that type on the active objects of the scene, in an array of that type.
