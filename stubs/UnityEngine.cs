@@ -106,7 +106,7 @@ namespace UnityEngine {
 	}
 
 	public static class Random {
-		public static System.Random source = new System.Random();
+		static System.Random source = new System.Random();
 		// Like Unity's: the maximum is excluded.
 		public static int Range( int min, int max ) { return source.Next( min, max ); }
 	}
