@@ -22,7 +22,7 @@ public class Scene {
 
 	HashSet<MonoBehaviour> awoken = new HashSet<MonoBehaviour>();
 	HashSet<MonoBehaviour> started = new HashSet<MonoBehaviour>();
-	static Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+	static Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
 	static void Main( string[] args ) {
 		if ( args.Length > 0 ) {
@@ -172,7 +172,7 @@ public class Scene {
 
 	// Calls an engine method (Awake, Start, Update, OnCollisionEnter ...) where the script has one.
 	public static void Call( object target, string method, params object[] args ) {
-		string key = target.GetType().FullName + "." + method;
+		var key = ( target.GetType(), method );
 		MethodInfo m;
 		if ( !methods.TryGetValue( key, out m ) ) {
 			methods[key] = m = target.GetType().GetMethod( method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic );
