@@ -32,7 +32,7 @@ public class ShoterScript : MonoBehaviour {
     private Step step = Step.TakeMove;
     private float stepTime = 0;
     private float stepValue = 0;
-    private float prebHead = 0;
+    private float prevHead = 0;
 
     private Vector3 basePosition;
 
@@ -267,7 +267,7 @@ public class ShoterScript : MonoBehaviour {
 
                 bool stopflag = false;
                 // 頭が上げ下げされたら＋ストックの向きを向いたら、発射する
-                if ((stepTime < 0) && (pCenterLoc > 0.5f) && (prebHead < packun.transform.position.y) && (packun.transform.position.y > 0.2f)) {
+                if ((stepTime < 0) && (pCenterLoc > 0.5f) && (prevHead < packun.transform.position.y) && (packun.transform.position.y > 0.2f)) {
                     barScript.PullFree(balls);
                     step = Step.PullWait;
                     stepTime = 0.5f;
@@ -278,7 +278,7 @@ public class ShoterScript : MonoBehaviour {
                 // ストック内に引き戻す
                 if (!stopflag)
                     barScript.Pulling(0.83f - barScript.GetPullValue());
-                prebHead = packun.transform.position.y;
+                prevHead = packun.transform.position.y;
                 break;
 
             case Step.PullWait:
