@@ -215,11 +215,11 @@ public class GameScript : MonoBehaviour {
 		audioSrc.PlayOneShot( clickSound );
 	}
 
-	void DispMenu(bool vidible) {
-		labelImage.gameObject.GetComponent<FadeCtrl>().SetFade( vidible );
-		startButton.gameObject.GetComponent<FadeCtrl>().SetFade( vidible );
-		moreButton.gameObject.GetComponent<FadeCtrl>().SetFade( vidible );
-		otherButton.gameObject.GetComponent<FadeCtrl>().SetFade( vidible );
+	void DispMenu(bool visible) {
+		labelImage.gameObject.GetComponent<FadeCtrl>().SetFade( visible );
+		startButton.gameObject.GetComponent<FadeCtrl>().SetFade( visible );
+		moreButton.gameObject.GetComponent<FadeCtrl>().SetFade( visible );
+		otherButton.gameObject.GetComponent<FadeCtrl>().SetFade( visible );
 	}
 
 	void setPause( bool pause ) {
