@@ -165,7 +165,6 @@ namespace UnityEngine {
 			scene.Add( this );
 		}
 
-		public GameObject gameObject { get { return this; } }
 		public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
 		public bool activeInHierarchy {
 			get { return activeSelf && ( transform.parent == null || transform.parent.gameObject.activeInHierarchy ); }

@@ -88,7 +88,7 @@ public class GameScript : MonoBehaviour {
 					balls[p * 20 + o * 10 + i] = ball;
 				}
 			}
-			shoters[p].gameObject.GetComponent<ShoterScript>().ResetDir();
+			shoters[p].GetComponent<ShoterScript>().ResetDir();
 		}
 		for (int i = 0; i < score.Length; i++)
 		{
@@ -144,7 +144,7 @@ public class GameScript : MonoBehaviour {
 		}
 
 		for ( int i = 0; i < shoters.Length; i++ ) {
-			shoters[i].gameObject.GetComponent<ShoterScript>().SetGameScript( this );
+			shoters[i].GetComponent<ShoterScript>().SetGameScript( this );
 		}
 
 		audioSrc = GetComponent<AudioSource>();
