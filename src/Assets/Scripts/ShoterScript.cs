@@ -26,7 +26,7 @@ public class ShoterScript : MonoBehaviour {
     private bool isMouseDown = false;
     private bool isPrevMouseDown = false;
     private bool isPullSound = false;
-    private Vector3 mousePos = new Vector3(0,0,0);
+    private Vector3 mousePos = Vector3.zero;
     private AudioSource audioSrc;
 
     private Step step = Step.TakeMove;
@@ -63,7 +63,7 @@ public class ShoterScript : MonoBehaviour {
 
     void Start () {
         basePosition = rigidbody.position;
-        rigidbody.centerOfMass = new Vector3(0, 0, 0);
+        rigidbody.centerOfMass = Vector3.zero;
         baseRot = Mathf.Atan2(transform.position.x, transform.position.z);
         if (baseRot < 0) baseRot += 2 * Mathf.PI;
         barScript = pusher.GetComponent<BarScript>();
