@@ -16,9 +16,7 @@ public class ShoterScript : MonoBehaviour {
     public GameObject packun;
     public AudioClip pullSound;
     public AudioClip hitSound;
-    private Vector3 muspos;
     private GameObject[] balls = new GameObject[4];
-    private float baseRot;
     private BarScript barScript;
     private int numBalls = 0;
     private Vector3 packunDir;
@@ -64,8 +62,6 @@ public class ShoterScript : MonoBehaviour {
     void Start () {
         basePosition = rigidbody.position;
         rigidbody.centerOfMass = Vector3.zero;
-        baseRot = Mathf.Atan2(transform.position.x, transform.position.z);
-        if (baseRot < 0) baseRot += 2 * Mathf.PI;
         barScript = pusher.GetComponent<BarScript>();
         audioSrc = GetComponent<AudioSource>();
         step = Step.TakeMove;
